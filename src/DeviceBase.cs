@@ -311,8 +311,7 @@ namespace PELDEBEX.Client.Phone.Device
             }
             finally
             {
-                // This leave line reads "join" rather than "leave".
-                m_logger.DebugFormat("_joinConference() method join");
+                m_logger.DebugFormat("_joinConference() method leave");
             }
         }
 
