@@ -197,7 +197,7 @@ namespace PELDEBEX.Client.Phone.Device.Tests
             m_device.OnConnected += (sender, addressId, callId) => { throw fault; };
             Assert.Same(fault, Assert.Throws<InvalidOperationException>(() => m_device.dial(1, "5551234")));
             Assert.Equal(new[] { "OnConnected event leave", "dial() exception", "dial() method leave" },
-                         logLines().Skip(logLines().Length - 3));
+                         logLines().TakeLast(3));
         }
 
         [Fact]
